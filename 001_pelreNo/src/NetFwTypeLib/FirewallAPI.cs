@@ -93,6 +93,14 @@ namespace NetFwTypeLib
         NET_FW_ACTION_MAX
     }
 
+    [TypeIdentifier("58fbcf7c-e7a9-467c-80b3-fc65e8fcca08", "NetFwTypeLib.NET_FW_RULE_DIRECTION_")]
+    public enum NET_FW_RULE_DIRECTION_
+    {
+        NET_FW_RULE_DIR_IN = 1,
+        NET_FW_RULE_DIR_OUT = 2,
+        NET_FW_RULE_DIR_MAX
+    }
+
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009"), TypeIdentifier]
     public interface INetFwRules : IEnumerable
     {

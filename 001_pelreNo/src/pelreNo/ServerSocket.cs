@@ -183,7 +183,7 @@ namespace pelreNo
                                 }
                                 else if (readMsg.Type == LauncherMsgType.SelectMode)
                                 {
-                                    var mode = (readMsg.content == Mode.LoL.ToString() ? Mode.LoL : Mode.Vit);
+                                    var mode = (readMsg.content == Mode.JalnoDex.ToString() ? Mode.JalnoDex : Mode.Builder);
 
                                     var node = clients.Find((x) => x.Client == client);
 
