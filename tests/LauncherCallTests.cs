@@ -11,10 +11,21 @@ namespace pelreNo.Tests
     /// <summary>
     /// LauncherCall.exe as a web link starts it, under mono.
     /// </summary>
-    public class LauncherCallTests
+    public class LauncherCallTests : IDisposable
     {
         private const string pipeName = "10BD3D38-E61E-470A-9C32-DAA39E16473F";
         private const string classKey = "SOFTWARE\\Classes\\pelreNo";
+        private readonly string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+        public LauncherCallTests()
+        {
+            Directory.CreateDirectory(directory);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(directory, true);
+        }
 
         private static Process RunLauncherCall(string value)
         {
@@ -24,17 +35,10 @@ namespace pelreNo.Tests
             return process;
         }
 
-        private static string TempPath(string name)
-        {
-            var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(directory);
-            return Path.Combine(directory, name);
-        }
-
         [Fact]
         public void RunningLauncherGetsValueByPipe()
         {
-            var fakeLauncher = TempPath("pelreNo");
+            var fakeLauncher = Path.Combine(directory, "pelreNo");
             File.Copy("/bin/sleep", fakeLauncher);
             var launcher = Process.Start(fakeLauncher, "30");
             try
@@ -58,7 +62,7 @@ namespace pelreNo.Tests
         [Fact]
         public void RegisteredLauncherStartsWithValue()
         {
-            var script = TempPath("launcher.sh");
+            var script = Path.Combine(directory, "launcher.sh");
             var output = script + ".out";
             File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > \"" + output + "\"\n");
             Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
