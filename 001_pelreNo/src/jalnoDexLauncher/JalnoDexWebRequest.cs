@@ -30,8 +30,6 @@ namespace jalnoDexLauncher
             {
                 try
                 {
-                    client.OpenReadAsync(new Uri(getUrl));
-
                     client.OpenReadCompleted += new OpenReadCompletedEventHandler((sender, e) =>
                     {
                         if (e.Error != null)
@@ -47,6 +45,8 @@ namespace jalnoDexLauncher
 
                         onResult(text);
                     });
+
+                    client.OpenReadAsync(new Uri(getUrl));
                 }
                 catch
                 {

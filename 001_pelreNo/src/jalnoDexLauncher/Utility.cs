@@ -32,7 +32,7 @@ namespace jalnoDexLauncher
             var (rMajor, rMinor, rBuild, rRevision) = GetVersionNumber(remote);
             var (cMajor, cMinor, cBuild, cRevision) = GetVersionNumber(current);
 
-            return rMajor > cMajor || rMinor > cMinor || rBuild > cBuild;
+            return (rMajor, rMinor, rBuild).CompareTo((cMajor, cMinor, cBuild)) > 0;
         }
 
         static (int, int, int, int) GetVersionNumber(string version)
