@@ -64,17 +64,17 @@ namespace pelreNo.Tests
         {
             var script = Path.Combine(directory, "launcher.sh");
             var output = script + ".out";
-            File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > \"" + output + "\"\n");
+            File.WriteAllText(script, "#!/bin/sh\necho \"$1\" > \"" + output + "\"\n");
             Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
             using (var key = Registry.LocalMachine.CreateSubKey(classKey))
                 key.SetValue("Launcher", script);
             try
             {
-                RunLauncherCall("pelreNo://Builder/open%3Abook/");
+                RunLauncherCall("pelreNo://Builder/open%3Abook%20%22a%20b%22/");
                 for (var i = 0; i < 100 && !File.Exists(output); i++)
                     Thread.Sleep(100);
                 Thread.Sleep(200);
-                Assert.Equal("pelreNo://Builder/open:book", File.ReadAllText(output).Trim());
+                Assert.Equal("pelreNo://Builder/open:book \"a b\"", File.ReadAllText(output).Trim());
             }
             finally
             {

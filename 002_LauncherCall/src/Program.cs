@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Text.RegularExpressions;
 
 namespace LauncherCall
 {
@@ -33,7 +34,8 @@ namespace LauncherCall
                     ProcessStartInfo psi = new ProcessStartInfo
                     {
                         FileName = keyValue,
-                        Arguments = value
+                        // one quoted argument: its quotes and the backslashes before them or at its end are escaped
+                        Arguments = "\"" + Regex.Replace(Regex.Replace(value, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\""
                     };
                     Process.Start(psi);
                 }

@@ -97,9 +97,9 @@ namespace jalnoDexLauncher
                     client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(progresschanged);
                     client.DownloadFileAsync(new Uri(GetUrl), path);
                 }
-                catch
+                catch (Exception e)
                 {
-                    
+                    completed(client, new AsyncCompletedEventArgs(e, false, null));
                 }
             }
         }

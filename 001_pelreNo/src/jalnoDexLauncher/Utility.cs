@@ -16,7 +16,7 @@ namespace jalnoDexLauncher
         {
             var a1 = one.Split(split);
             var a2 = two.Split(split);
-            for (int i = 0; i < a1.Length; i++)
+            for (int i = 0; i < a1.Length && i < a2.Length; i++)
             {
                 if (int.Parse(a1[i]) > int.Parse(a2[i]))
                     return 1;

@@ -23,12 +23,6 @@ namespace pelreNo
 
         List<ClientNode> clients = new List<ClientNode>();
 
-        byte[] headBuffer = new byte[sizeof(int)];
-        byte[] receiveBuffer = new byte[256];
-
-        int msgLength = 0;
-        int msgReadLength = 0;
-
         CachMessage cacheMsg = null;
 
         WindowToast windowToast = new WindowToast();
@@ -37,7 +31,7 @@ namespace pelreNo
         {
             try
             {
-                server = new TcpListener(IPAddress.Any, 7778);
+                server = new TcpListener(IPAddress.Loopback, 7778);
                 server.Start();
 
                 cts = new CancellationTokenSource();
@@ -105,6 +99,13 @@ namespace pelreNo
 
         async Task ReceiveTask(TcpClient client)
         {
+            byte[] headBuffer = new byte[sizeof(int)];
+            byte[] receiveBuffer = new byte[256];
+
+            int headReadLength = 0;
+            int msgLength = 0;
+            int msgReadLength = 0;
+
             try
             {
                 while (true)
@@ -126,10 +127,13 @@ namespace pelreNo
                     {
                         if (msgLength == 0)
                         {
-                            var length = await client.GetStream().ReadAsync(headBuffer, 0, headBuffer.Length, cts.Token).ConfigureAwait(false);
+                            var length = await client.GetStream().ReadAsync(headBuffer, headReadLength, headBuffer.Length - headReadLength, cts.Token).ConfigureAwait(false);
 
-                            if (length > 0)
+                            headReadLength += length;
+
+                            if (headReadLength == headBuffer.Length)
                             {
+                                headReadLength = 0;
                                 msgLength = BitConverter.ToInt32(headBuffer, 0);
                                 msgReadLength = 0;
 
@@ -202,10 +206,19 @@ namespace pelreNo
                             }
                         }
                     }
+                    else
+                    {
+                        await Task.Delay(10, cts.Token).ConfigureAwait(false);
+                    }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                clients.RemoveAll((x) => x.Client == client);
+
+                client.Close();
+
+                ConsoleLog.WriteLine("Receive error: " + e.Message);
             }
         }
 
@@ -255,7 +268,7 @@ namespace pelreNo
                 {
                     if (client.Client.Poll(0, SelectMode.SelectRead))
                     {
-                        return (client.Client.Receive(receiveBuffer, SocketFlags.Peek) > 0);
+                        return (client.Client.Receive(new byte[1], SocketFlags.Peek) > 0);
                     }
                     return true;
                 }
