@@ -71,13 +71,13 @@ namespace jalnoDexLauncher
             }
         }
 
-        public static bool SaveData(string GetUrl, string path)
+        public static bool SaveData(string getUrl, string path)
         {
             using (WebClient client = new WebClient())
             {
                 try
                 {
-                    client.DownloadFile(new Uri(GetUrl), path);
+                    client.DownloadFile(new Uri(getUrl), path);
                 }
                 catch
                 {
@@ -87,7 +87,7 @@ namespace jalnoDexLauncher
             return true;
         }
 
-        public static void SaveDataAsync(string GetUrl, string path, Action<object, DownloadProgressChangedEventArgs> progresschanged, Action<object, AsyncCompletedEventArgs> completed)
+        public static void SaveDataAsync(string getUrl, string path, Action<object, DownloadProgressChangedEventArgs> progresschanged, Action<object, AsyncCompletedEventArgs> completed)
         {
             using (WebClient client = new WebClient())
             {
@@ -95,7 +95,7 @@ namespace jalnoDexLauncher
                 {
                     client.DownloadFileCompleted += new AsyncCompletedEventHandler(completed);
                     client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(progresschanged);
-                    client.DownloadFileAsync(new Uri(GetUrl), path);
+                    client.DownloadFileAsync(new Uri(getUrl), path);
                 }
                 catch (Exception e)
                 {

@@ -68,14 +68,14 @@ namespace pelreNo
 
             var args = Environment.GetCommandLineArgs();
             if (args.Length > 1)
-                OnPipMessage(args[1]);
+                OnPipeMessage(args[1]);
         }
 
         /// <summary>
         /// A web call, pelreNo://&lt;mode&gt;/&lt;content&gt;, goes to the app of its mode, or waits
         /// for that app to connect while the app is run.
         /// </summary>
-        public void OnPipMessage(string value)
+        public void OnPipeMessage(string value)
         {
             Dispatcher.Invoke(() =>
             {
@@ -88,7 +88,7 @@ namespace pelreNo
                     return;
                 }
                 var mode = (Mode)Enum.Parse(typeof(Mode), name);
-                if (!socketServer.SendOrCaheMsg(mode, new LauncherMsg { Type = LauncherMsgType.Request, content = path.Length > 1 ? path[1] : "" }))
+                if (!socketServer.SendOrCacheMsg(mode, new LauncherMsg { Type = LauncherMsgType.Request, content = path.Length > 1 ? path[1] : "" }))
                     CallApp(mode);
             });
         }
@@ -121,7 +121,7 @@ namespace pelreNo
                     new URMessageBox(serverError, cancel: null).Show();
                     return;
                 }
-                if (!Utility.IsUpdate(patch.version, Setting.verion))
+                if (!Utility.IsUpdate(patch.version, Setting.version))
                 {
                     NoticeCheck();
                     return;

@@ -35,7 +35,7 @@ namespace pelreNo
                         {
                             string result = sr.ReadToEnd();
                             ConsoleLog.WriteLine("Receive Web Packet : " + result);
-                            mainWindow.OnPipMessage(result);
+                            mainWindow.OnPipeMessage(result);
                         }
                     }
                     catch (Exception e)

@@ -11,7 +11,7 @@ using System.Windows;
 
 namespace pelreNo
 {
-    public class CachMessage
+    public class CacheMessage
     {
         public Mode mode;
         public LauncherMsg msg;
@@ -23,7 +23,7 @@ namespace pelreNo
 
         List<ClientNode> clients = new List<ClientNode>();
 
-        CachMessage cacheMsg = null;
+        CacheMessage cacheMsg = null;
 
         WindowToast windowToast = new WindowToast();
 
@@ -222,7 +222,7 @@ namespace pelreNo
             }
         }
 
-        public bool SendOrCaheMsg(Mode mode, LauncherMsg msg)
+        public bool SendOrCacheMsg(Mode mode, LauncherMsg msg)
         {
             var client = clients.Find((x) => x.Mode == mode);
             if (client != null)
@@ -233,7 +233,7 @@ namespace pelreNo
             }
             else
             {
-                cacheMsg = new CachMessage() { mode = mode, msg = msg };
+                cacheMsg = new CacheMessage() { mode = mode, msg = msg };
               
                 return false;
             }

@@ -22,7 +22,7 @@ namespace pelreNo
     public static class Setting
     {
         public static bool OnOption = false;
-        public static string verion;
+        public static string version;
         public static string launcherDirectory;
         public static string gameDirectory_content;
         public static string gameDirectory_builder;
@@ -54,7 +54,7 @@ namespace pelreNo
         {
             DevelopCallBack = developcallback;
             settingCheck = settingcheck;
-            verion = FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileVersion;
+            version = FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileVersion;
             launcherDirectory = AppDomain.CurrentDomain.BaseDirectory;
             gameDirectory_content = AppDomain.CurrentDomain.BaseDirectory+ "renvoza\\";
             gameDirectory_builder = AppDomain.CurrentDomain.BaseDirectory + "builder\\";
@@ -90,9 +90,9 @@ namespace pelreNo
             string exportstring = JsonConvert.SerializeObject(settingInfo,Formatting.Indented);
             File.WriteAllText(settingFilePathName, exportstring);
         }
-        public static string GetPatchPathName(Mode gameTpye,int idx)
+        public static string GetPatchPathName(Mode gameType,int idx)
         {
-            if(gameTpye == Mode.JalnoDex)
+            if(gameType == Mode.JalnoDex)
             {
                 if (idx <= 0)
                     return settingInfo.patchUrl1_jalnodex+"Patch.json";

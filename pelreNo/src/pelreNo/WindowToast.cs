@@ -24,9 +24,9 @@ namespace pelreNo
 
             bitmapImage = new BitmapImage(new Uri("/Resources/icon.ico", UriKind.RelativeOrAbsolute));
         }
-        public void PushToast(string _title, string _text,Action resultAction = null)
+        public void PushToast(string title, string text,Action resultAction = null)
         {
-            service.CreatePredefinedNotification(_title, _text, DateTime.Now.ToString(), bitmapImage).ShowAsync().ContinueWith(resultTask => this.ProcessToastNotificationClicked(resultTask, null, resultAction));
+            service.CreatePredefinedNotification(title, text, DateTime.Now.ToString(), bitmapImage).ShowAsync().ContinueWith(resultTask => this.ProcessToastNotificationClicked(resultTask, null, resultAction));
         }
         void ProcessToastNotificationClicked(Task<NotificationResult> resultTask, object parameter, Action resultAction)
         {

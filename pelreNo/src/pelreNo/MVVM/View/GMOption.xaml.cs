@@ -10,10 +10,10 @@ namespace pelreNo.MVVM.View
     public partial class GMOption : Window
     {
         private Action<bool> AppCheck;
-        public GMOption(Action<bool> Appcheck)
+        public GMOption(Action<bool> appCheck)
         {
             InitializeComponent();
-            AppCheck = Appcheck;
+            AppCheck = appCheck;
             OpenSetting();
             btnEndDevelop.Click += (s, o) =>
             {
@@ -29,7 +29,7 @@ namespace pelreNo.MVVM.View
         }
         private void OpenSetting()
         {
-            LauncherVersion_text.Content = "런처버전 : " + Setting.verion;
+            LauncherVersion_text.Content = "런처버전 : " + Setting.version;
             LauncherURL1.Text = Setting.settingInfo.launcherUrl1;
             LauncherURL2.Text = Setting.settingInfo.launcherUrl2;
             PatchURL1.Text = Setting.settingInfo.patchUrl1_jalnodex; 
