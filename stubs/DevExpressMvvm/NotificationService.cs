@@ -18,13 +18,6 @@ namespace DevExpress.Mvvm
     }
 }
 
-namespace DevExpress.Mvvm.POCO
-{
-    static class Namespace
-    {
-    }
-}
-
 namespace DevExpress.Mvvm.UI
 {
     public enum PredefinedNotificationDuration

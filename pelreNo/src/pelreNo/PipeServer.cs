@@ -4,7 +4,6 @@ using System.IO.Pipes;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Xml.XPath;
 
 namespace pelreNo
 {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Application = System.Windows.Forms.Application;
-using DevExpress.Mvvm.UI;
 using Newtonsoft.Json;
 
 namespace pelreNo

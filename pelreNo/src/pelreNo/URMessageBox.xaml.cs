@@ -1,4 +1,3 @@
-using DevExpress.Mvvm;
 using System;
 using System.Windows;
 using System.Windows.Controls;

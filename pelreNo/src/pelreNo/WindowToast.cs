@@ -1,8 +1,6 @@
 using DevExpress.Mvvm;
-using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI;
 using System;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
