@@ -30,7 +30,7 @@ namespace jalnoDexLauncher
             {
                 try
                 {
-                    client.OpenReadCompleted += new OpenReadCompletedEventHandler((sender, e) =>
+                    client.OpenReadCompleted += (sender, e) =>
                     {
                         if (e.Error != null)
                         {
@@ -44,7 +44,7 @@ namespace jalnoDexLauncher
                         reader.Close();
 
                         onResult(text);
-                    });
+                    };
 
                     client.OpenReadAsync(new Uri(getUrl));
                 }

@@ -28,8 +28,7 @@ namespace pelreNo
         }
         void ProcessToastNotificationClicked(Task<NotificationResult> resultTask, object parameter, Action resultAction)
         {
-             var Result = resultTask.Result;
-             if (Result == NotificationResult.Activated)
+             if (resultTask.Result == NotificationResult.Activated)
              {
                 if (resultAction != null)
                   resultAction.Invoke();

@@ -37,7 +37,6 @@ namespace pelreNo.MVVM.View
             PatchURL1_builder.Text = Setting.settingInfo.patchUrl1_builder; 
             PatchURL2_builder.Text = Setting.settingInfo.patchUrl2_builder; 
             SettingComboBox.SelectedIndex = Setting.settingInfo.address;
-            SettingComboBox.SelectedIndex = Setting.settingInfo.address;
             SaveSetting();
             Setting.DevelopMode = true;
         }
