@@ -94,28 +94,28 @@ namespace pelreNo
             if(gameType == Mode.JalnoDex)
             {
                 if (idx <= 0)
-                    return settingInfo.patchUrl1_jalnodex+"Patch.json";
+                    return settingInfo.patchUrl1_jalnodex+Define.contentPatchFileName;
                 else
-                    return settingInfo.patchUrl2_jalnodex+"Patch.json";
+                    return settingInfo.patchUrl2_jalnodex+Define.contentPatchFileName;
             }
             else
             {
                 if (idx <= 0)
-                    return settingInfo.patchUrl1_builder+"Patch.json";
+                    return settingInfo.patchUrl1_builder+Define.contentPatchFileName;
                 else
-                    return settingInfo.patchUrl2_builder+"Patch.json";
+                    return settingInfo.patchUrl2_builder+Define.contentPatchFileName;
             }
         }
         public static string GetLauncherVersionPathName(int idx)
         {
             if (idx <= 0)
-                return settingInfo.launcherUrl1+ "Patch.json";
+                return settingInfo.launcherUrl1+ Define.launcherPatchFileName;
             else
-                return settingInfo.launcherUrl2+ "Patch.json";
+                return settingInfo.launcherUrl2+ Define.launcherPatchFileName;
         }
         public static string GetNotiPathName()
         {
-            return applyLauncherUrl + "Noti.json";
+            return applyLauncherUrl + Define.noticeFileName;
         }
         public static void SetPatchPath(Mode type,int idx)
         {
